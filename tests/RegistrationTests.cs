@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using ContextMenuExtensionWithIcons;
 using LogicNP.EZShellExtensions;
 using Microsoft.Win32;
@@ -14,27 +16,35 @@ namespace ShellExtensions.Tests
       return Registry.CurrentUser.OpenSubKey(ShellExtension.HandlersKey(_szExtension, _szKind) + "\\" + _oType.FullName);
     }
 
+    private static readonly Type[] ms_aoExtensions = { typeof(BS4ContextMenu), typeof(BS4SyncStatusExtensionDone),
+      typeof(BS4SyncStatusExtensionError), typeof(BS4SyncStatusExtensionRunning), typeof(BS4SyncStatusExtensionWait),
+      typeof(BS4IconExt) };
+
+    private static void CallEach(Type _oAttribute)
+    {
+      foreach (Type oType in ms_aoExtensions)
+      {
+        foreach (MethodInfo oMethod in oType.GetMethods(BindingFlags.Public | BindingFlags.Static))
+        {
+          if (oMethod.IsDefined(_oAttribute, false))
+            oMethod.Invoke(null, new object[] { oType });
+        }
+      }
+    }
+
     [Fact]
     public void EachExtensionIsRegisteredForItsTargetsThenRemoved()
     {
-      Type[] aoOverlays = { typeof(BS4SyncStatusExtensionDone), typeof(BS4SyncStatusExtensionError),
-        typeof(BS4SyncStatusExtensionRunning), typeof(BS4SyncStatusExtensionWait) };
-
-      BS4ContextMenu.Register(typeof(BS4ContextMenu));
-      BS4SyncStatusExtensionDone.Register(typeof(BS4SyncStatusExtensionDone));
-      BS4SyncStatusExtensionError.Register(typeof(BS4SyncStatusExtensionError));
-      BS4SyncStatusExtensionRunning.Register(typeof(BS4SyncStatusExtensionRunning));
-      BS4SyncStatusExtensionWait.Register(typeof(BS4SyncStatusExtensionWait));
-      BS4IconExt.Register(typeof(BS4IconExt));
+      CallEach(typeof(ComRegisterFunctionAttribute));
 
       using (RegistryKey oKey = HandlerKey("*", "ContextMenuHandlers", typeof(BS4ContextMenu)))
         Assert.Equal(typeof(BS4ContextMenu).Assembly.Location, oKey.GetValue("Assembly"));
-      foreach (Type oOverlay in aoOverlays)
+      for (int i = 1; i <= 4; ++i)
       {
         foreach (string szExtension in new[] { "*", "folder" })
         {
-          using (RegistryKey oKey = HandlerKey(szExtension, "ShellIconOverlayIdentifiers", oOverlay))
-            Assert.Equal(oOverlay.Assembly.Location, oKey.GetValue("Assembly"));
+          using (RegistryKey oKey = HandlerKey(szExtension, "ShellIconOverlayIdentifiers", ms_aoExtensions[i]))
+            Assert.Equal(ms_aoExtensions[i].Assembly.Location, oKey.GetValue("Assembly"));
         }
       }
       foreach (string szExtension in new[] { ".bbx", ".bbe", ".bbpk" })
@@ -44,16 +54,11 @@ namespace ShellExtensions.Tests
       }
       Assert.Null(HandlerKey(".bbx", "ContextMenuHandlers", typeof(BS4ContextMenu)));
 
-      BS4ContextMenu.UnRegister(typeof(BS4ContextMenu));
-      BS4SyncStatusExtensionDone.UnRegister(typeof(BS4SyncStatusExtensionDone));
-      BS4SyncStatusExtensionError.UnRegister(typeof(BS4SyncStatusExtensionError));
-      BS4SyncStatusExtensionRunning.UnRegister(typeof(BS4SyncStatusExtensionRunning));
-      BS4SyncStatusExtensionWait.UnRegister(typeof(BS4SyncStatusExtensionWait));
-      BS4IconExt.UnRegister(typeof(BS4IconExt));
+      CallEach(typeof(ComUnregisterFunctionAttribute));
 
       Assert.Null(HandlerKey("*", "ContextMenuHandlers", typeof(BS4ContextMenu)));
-      foreach (Type oOverlay in aoOverlays)
-        Assert.Null(HandlerKey("folder", "ShellIconOverlayIdentifiers", oOverlay));
+      for (int i = 1; i <= 4; ++i)
+        Assert.Null(HandlerKey("folder", "ShellIconOverlayIdentifiers", ms_aoExtensions[i]));
       Assert.Null(HandlerKey(".bbpk", "IconHandler", typeof(BS4IconExt)));
     }
   }
