@@ -24,29 +24,35 @@ typedef struct
 } SHFILEINFO;
 
 int GdiplusStartup(uintptr_t *token, const GdiplusStartupInput *input, void *output);
+void GdiplusShutdown(uintptr_t token);
 int GdipCreateBitmapFromScan0(int width, int height, int stride, int format, uint8_t *scan0, void **bitmap);
 int GdipCreateHICONFromBitmap(void *bitmap, void **hicon);
 int GdipDisposeImage(void *image);
 
-/* Gives a blank white icon of the size asked: 16x16 with SHGFI_SMALLICON, else 32x32. */
+/* Gives a blank white icon of the size asked: 16x16 with SHGFI_SMALLICON, else 32x32. libgdiplus
+ * gives a token to its first starter alone, and Mono's System.Drawing frees no image without one:
+ * so GDI+ is started here only for the call, when nothing else has started it. */
 void *SHGetFileInfo(const char *pszPath, uint32_t dwFileAttributes, SHFILEINFO *psfi, uint32_t cbFileInfo, uint32_t uFlags)
 {
-  static uintptr_t token = 0;
+  uintptr_t token = 0;
   static uint32_t pixels[32 * 32];
   GdiplusStartupInput input = { 1, 0, 0, 0 };
   void *bitmap = 0;
   int size = (uFlags & SHGFI_SMALLICON) ? 16 : 32;
   int i;
 
-  if (token == 0 && GdiplusStartup(&token, &input, 0) != 0)
+  if (GdiplusStartup(&token, &input, 0) != 0)
     return 0;
   for (i = 0; i < size * size; ++i)
     pixels[i] = 0xFFFFFFFF;
   psfi->hIcon = 0;
-  if (GdipCreateBitmapFromScan0(size, size, size * 4, PIXEL_FORMAT_32BPP_ARGB, (uint8_t *)pixels, &bitmap) != 0)
-    return 0;
-  GdipCreateHICONFromBitmap(bitmap, &psfi->hIcon);
-  GdipDisposeImage(bitmap);
+  if (GdipCreateBitmapFromScan0(size, size, size * 4, PIXEL_FORMAT_32BPP_ARGB, (uint8_t *)pixels, &bitmap) == 0)
+  {
+    GdipCreateHICONFromBitmap(bitmap, &psfi->hIcon);
+    GdipDisposeImage(bitmap);
+  }
+  if (token != 0)
+    GdiplusShutdown(token);
   return psfi->hIcon;
 }
 
