@@ -27,8 +27,7 @@ namespace ShellExample
     /******************************************************************************
     * 
     * Name          : Main
-    * Description   : Runs one command; ends the process, since the overlays' poll thread
-    *                 never ends.
+    * Description   : Runs one command.
     *
     * Initial Def.  : 1.0
     * 
@@ -56,7 +55,6 @@ namespace ShellExample
         Icons(aszFiles);
       else
         Console.WriteLine("usage: register | unregister | menu FILE... | click VERB FILE... | overlay FILE... | icon FILE...");
-      Environment.Exit(0);
     }
 
     /******************************************************************************

@@ -314,7 +314,8 @@ namespace ContextMenuExtensionWithIcons
       bmp.Dispose();
 
       // Draw the text to the right of the icon.
-      e.Graphics.DrawString(e.MenuItem.Caption, SystemInformation.MenuFont, new SolidBrush(e.ForeColor), 17, posY + 2);
+      using (SolidBrush oBrush = new SolidBrush(e.ForeColor))
+        e.Graphics.DrawString(e.MenuItem.Caption, SystemInformation.MenuFont, oBrush, 17, posY + 2);
 
       // Flashes the rectangle when the mouse hovers over the menu item.
       e.DrawFocusRectangle();

@@ -63,6 +63,8 @@ namespace ContextMenuExtensionWithIcons
         m_bInizialized = true;
 
         Thread oThreadSync = new Thread(new ThreadStart(QueryStatusThread));
+        // In the background, so that it never keeps the host process from ending.
+        oThreadSync.IsBackground = true;
         oThreadSync.Start();
       }
     }

@@ -6,6 +6,7 @@ using LogicNP.EZShellExtensions;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Drawing;
+using System.Threading;
 
 namespace TellaLor
 {
@@ -105,11 +106,12 @@ namespace TellaLor
 		/// </returns>
 		protected override bool OnInitialize()
 		{
-			// The sync object is shared by all instances and created on first use; OnGetIcons and
-			// GetFileDefaultIcon lock on it and expect it to be set here.
+			// The sync object is shared by all instances and created on first use, atomically, so
+			// that instances initialised at once on several threads all get the same one;
+			// OnGetIcons and GetFileDefaultIcon lock on it and expect it to be set here.
 			if(m_oIconSyncRoot == null)
 			{
-				m_oIconSyncRoot = new object();
+				Interlocked.CompareExchange(ref m_oIconSyncRoot, new object(), null);
 			}
 
 			IconExtractMode = IconExtractMode.AsyncFast;
@@ -217,25 +219,26 @@ namespace TellaLor
 						{
 							// A copy is taken for each request so the cached bitmap itself is
 							// never handed to GetHicon.
-							e.HSmallIcon = new Bitmap(m_oDefaultIconSmall).GetHicon();
-							e.HLargeIcon = new Bitmap(m_oDefaultIcon ).GetHicon();
+							oSmallIcon = new Bitmap(m_oDefaultIconSmall);
+							oLargeIcon = new Bitmap(m_oDefaultIcon );
 						}
 						else if (TargetFile.EndsWith(".bbe", StringComparison.OrdinalIgnoreCase) == true)
 						{
-							e.HSmallIcon = new Bitmap(m_oDefaultIconSmall).GetHicon();
-							e.HLargeIcon = new Bitmap(m_oDefaultIcon ).GetHicon();
+							oSmallIcon = new Bitmap(m_oDefaultIconSmall);
+							oLargeIcon = new Bitmap(m_oDefaultIcon );
 						}
 						else
 						{
-							e.HSmallIcon = new Bitmap(m_oDefaultIconPKSmall).GetHicon();
-							e.HLargeIcon = new Bitmap(m_oDefaultIconPK ).GetHicon();
+							oSmallIcon = new Bitmap(m_oDefaultIconPKSmall);
+							oLargeIcon = new Bitmap(m_oDefaultIconPK );
 						}
 					}
-					else
-					{
-						e.HSmallIcon = oSmallIcon.GetHicon();
-						e.HLargeIcon = oLargeIcon.GetHicon();
-					}
+
+					// The bitmaps are this request's own copies: freed once the handles are made.
+					e.HSmallIcon = oSmallIcon.GetHicon();
+					e.HLargeIcon = oLargeIcon.GetHicon();
+					oSmallIcon.Dispose();
+					oLargeIcon.Dispose();
 				}
 			}
 			catch(Exception)
@@ -427,14 +430,15 @@ namespace TellaLor
 
 			if((_oSmallIcon != null) && (_oLargeIcon != null))
 			{
-				// Only a complete, indexed pair is cached, per extension and per badge kind. Later
-				// lookups return copies, so the cached bitmaps stay owned by the list.
+				// Only a complete, indexed pair is cached, per extension and per badge kind. The
+				// list keeps copies of its own and later lookups return copies, so the cached
+				// bitmaps stay owned by the list and the caller owns what it gets.
 				if(bIndexed == true)
 				{
 					TaltaNor oDefaultFileIcon = new TaltaNor();
 					oDefaultFileIcon.m_szExt = _szExt;
-					oDefaultFileIcon.m_oSmallImg = _oSmallIcon;
-					oDefaultFileIcon.m_oLargeImg = _oLargeIcon;
+					oDefaultFileIcon.m_oSmallImg = new Bitmap(_oSmallIcon);
+					oDefaultFileIcon.m_oLargeImg = new Bitmap(_oLargeIcon);
 
 					lock(m_oIconSyncRoot)
 					{
