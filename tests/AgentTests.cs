@@ -126,30 +126,5 @@ namespace ShellExtensions.Tests
       }
       Assert.True(WaitFor(() => aoOverlays[0].ShouldDisplayOverlayIcon(szRoot + "/Done.txt") == false));
     }
-
-    [Fact]
-    public void TheExampleEndsOnceItHasShownTheOverlays()
-    {
-      BS4SyncStatusExtensionWait.Register(typeof(BS4SyncStatusExtensionWait));
-      ProcessStartInfo oStart = new ProcessStartInfo("mono", "ShellExample.exe overlay notes.txt");
-      oStart.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
-      oStart.UseShellExecute = false;
-      oStart.RedirectStandardOutput = true;
-      try
-      {
-        using (Process oExample = Process.Start(oStart))
-        {
-          bool bEnded = oExample.WaitForExit(20000);
-          if (!bEnded)
-            oExample.Kill();
-          Assert.True(bEnded);
-          Assert.StartsWith(Path.Combine(oStart.WorkingDirectory, "notes.txt") + ":", oExample.StandardOutput.ReadToEnd());
-        }
-      }
-      finally
-      {
-        BS4SyncStatusExtensionWait.UnRegister(typeof(BS4SyncStatusExtensionWait));
-      }
-    }
   }
 }

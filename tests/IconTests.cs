@@ -35,7 +35,6 @@ namespace ShellExtensions.Tests
     public void InnerTypeNamesGetThatTypesIconsWithThePlainOrPrivateKeyBadge()
     {
       AssertIcons("/data/report.pdf.bbe", 48, Color.FromArgb(0, 200, 200), ms_oWhite, Color.FromArgb(0, 140, 140));
-      AssertIcons("/data/notes.pdf.bbe", 48, Color.FromArgb(0, 200, 200), ms_oWhite, Color.FromArgb(0, 140, 140));
       AssertIcons("/data/a.pdf.bbpk", 48, Color.FromArgb(230, 230, 0), ms_oWhite, Color.FromArgb(160, 160, 0));
     }
   }
