@@ -64,21 +64,21 @@ namespace TellaLor
 		/// One cache entry: an extension and its small and large icons with the badge already
 		/// drawn.
 		/// </summary>
-		private class TaltaNor
+		private class DefaultFileIcon
 		{
 			public string	m_szExt;
 			public Bitmap	m_oSmallImg;
 			public Bitmap	m_oLargeImg;
 
-			public TaltaNor()
+			public DefaultFileIcon()
 			{
 				m_szExt = "";
 				m_oSmallImg = null;
 				m_oLargeImg = null;
-			} // public TaltaNor()
+			} // public DefaultFileIcon()
 		}
-		private static List<TaltaNor> m_aDefaultFileIcon = new List<TaltaNor>();
-		private static List<TaltaNor> m_aDefaultFileIconPK = new List<TaltaNor>();
+		private static List<DefaultFileIcon> m_aDefaultFileIcon = new List<DefaultFileIcon>();
+		private static List<DefaultFileIcon> m_aDefaultFileIconPK = new List<DefaultFileIcon>();
 
 		private static object m_oIconSyncRoot;
 
@@ -435,7 +435,7 @@ namespace TellaLor
 				// bitmaps stay owned by the list and the caller owns what it gets.
 				if(bIndexed == true)
 				{
-					TaltaNor oDefaultFileIcon = new TaltaNor();
+					DefaultFileIcon oDefaultFileIcon = new DefaultFileIcon();
 					oDefaultFileIcon.m_szExt = _szExt;
 					oDefaultFileIcon.m_oSmallImg = new Bitmap(_oSmallIcon);
 					oDefaultFileIcon.m_oLargeImg = new Bitmap(_oLargeIcon);
