@@ -195,7 +195,7 @@ namespace ContextMenuExtensionWithIcons
 
         if (szApp.Length > 0)
         {
-          Process oBS4Agent = Process.Start(szApp.ToString());
+          Process oBS4Agent = Process.Start(szApp);
           // Waits up to 15000 ms (15 seconds) for the agent to become idle so it is ready before
           // the command is written; failures are swallowed.
           oBS4Agent.WaitForInputIdle(15000);

@@ -331,7 +331,7 @@ namespace TellaLor
 			try
 			{
 				SHFILEINFO fileinfo = new SHFILEINFO();
-				IntPtr hImgSmall = SHGetFileInfo(szTempFile, FILE_ATTRIBUTE_NORMAL, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), SHGFI_ICON | SHGFI_SMALLICON | SHGFI_USEFILEATTRIBUTES);
+				SHGetFileInfo(szTempFile, FILE_ATTRIBUTE_NORMAL, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), SHGFI_ICON | SHGFI_SMALLICON | SHGFI_USEFILEATTRIBUTES);
 				_oSmallIcon = System.Drawing.Icon.FromHandle(fileinfo.hIcon).ToBitmap();
 				DestroyIcon(fileinfo.hIcon);
 
@@ -370,9 +370,9 @@ namespace TellaLor
 				lock(m_oIconSyncRoot)
 				{
 					if(_bPrivateKey == true)
-						_oLargeIcon = new Bitmap(m_sysImageListExtraLargePK.Icon(m_sysImageListExtraLargePK.IconIndex(szTempFile, true)).ToBitmap());
+						_oLargeIcon = m_sysImageListExtraLargePK.Icon(m_sysImageListExtraLargePK.IconIndex(szTempFile, true)).ToBitmap();
 					else
-						_oLargeIcon = new Bitmap(m_sysImageListExtraLarge.Icon(m_sysImageListExtraLarge.IconIndex(szTempFile, true)).ToBitmap());
+						_oLargeIcon = m_sysImageListExtraLarge.Icon(m_sysImageListExtraLarge.IconIndex(szTempFile, true)).ToBitmap();
 
 					//indexed
 					bIndexed = true;
@@ -390,7 +390,7 @@ namespace TellaLor
 				if(_oLargeIcon == null)
 				{
 					SHFILEINFO fileinfo = new SHFILEINFO();
-					IntPtr hImgLarge = SHGetFileInfo(szTempFile, FILE_ATTRIBUTE_NORMAL, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), SHGFI_ICON | SHGFI_LARGEICON | SHGFI_USEFILEATTRIBUTES);
+					SHGetFileInfo(szTempFile, FILE_ATTRIBUTE_NORMAL, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), SHGFI_ICON | SHGFI_LARGEICON | SHGFI_USEFILEATTRIBUTES);
 					_oLargeIcon = System.Drawing.Icon.FromHandle(fileinfo.hIcon).ToBitmap();
 					DestroyIcon(fileinfo.hIcon);
 
